@@ -173,7 +173,7 @@ namespace Cvillian
             string cornerReduction = "Lastly, going out to the corner will reduce your max energy the next day in lecture.";
             string challengeSongs = "That's everything, go make some moves! Just press \"Space\" to start.";
             List<string> ddrTutorialList = new List<string> { welcome, howToPlay1, howToPlay2, howToPlay3, howToPlay4, dGaugeDescrip, dGaugeDescrip2, dGaugeDescrip3, cornerReduction, challengeSongs };
-            ddrTutorial = new Popup( serviceProvider, ddrTutorialList, generalFontSmall );
+            ddrTutorial = new Popup( serviceProvider, ddrTutorialList, generalFontSmall, true );
         }
 
         #endregion
