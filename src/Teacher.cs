@@ -328,6 +328,8 @@ namespace Cvillian
         public void Reset(Vector2 position, int difficultyLevel, bool partyAnimal)
         {
             Position = position;
+            energy = 90;
+            annoyedness = 0;
             // Resetting always leaves the teacher back-turned, so each lecture starts with the
             // professor facing away.
             sprite.PlayAnimation(BackTurnedAnimation[teacherIndex]);
@@ -355,8 +357,8 @@ namespace Cvillian
                 energyGauge.ReducedMax = 0;
             }
 
-            // This sets the energy gauge to 30, but the energy field itself is not changed here
-            // and keeps its value from the last lecture.
+            // This fills the energy gauge to its (possibly reduced) maximum; the first update of
+            // a lecture then shows the energy field divided by 5.
             energyGauge.FilledPortion = 30;
 
 
@@ -591,8 +593,8 @@ namespace Cvillian
                     energy = 0;
                     playing = false;
                     gameFinished = true;
-                    // Running out of energy ends the lecture right away; the energy field stays at
-                    // 0, and the only way it refills is by using the phone.
+                    // Running out of energy ends the lecture right away; Reset refills energy for
+                    // the next lecture.
                     Reset(new Vector2(-100, 100), difficultyLevel, false);
                 }
 

@@ -26,6 +26,9 @@ namespace C_villian
         internal Gauge happinessGauge;
         internal Gauge knowledgeGauge;
         internal Player player;
+        internal Gauge energyGauge;
+        internal Gauge annoyednessGauge;
+        internal Teacher teacher;
         internal Dictionary<GameConstants.LocationType, Location> locations;
 
         /// <summary>
@@ -37,9 +40,18 @@ namespace C_villian
         internal int chosenPlace;
 
         static Vector2 menuPosition = new Vector2(GameConstants.ScreenWidth / 2, 300);
+        static Vector2 classroomPosition = new Vector2(GameConstants.ScreenWidth / 2, GameConstants.ScreenHeight - 10);
 
-        // Happiness sits under the "Happiness" label that DDR draws; hunger and knowledge stack
-        // above it, each row 60 pixels apart.
+        /// <summary>
+        /// A day, year or fail transition: its text shows over the current Location's fade until
+        /// transitionEndTime, then the game goes to transitionTarget. Null text: none running.
+        /// </summary>
+        internal string transitionText;
+        double transitionEndTime;
+        GameConstants.LocationType transitionTarget;
+
+        // Happiness sits under the "Happiness" label that DDR draws; hunger and knowledge stand
+        // in the same row to its left, clear of the minigames' timer gauge.
         static int gaugeX = GameConstants.ScreenWidth - GameConstants.gaugeWidth - 10;
         static int gaugeY = GameConstants.ScreenHeight - GameConstants.gaugeHeight - 10;
 
@@ -58,14 +70,19 @@ namespace C_villian
             generalFontSmall = Content.Load<SpriteFont>("Assets/Fonts/GeneralSmall");
 
             happinessGauge = new Gauge(Services, new Vector2(gaugeX, gaugeY), Color.Gold, 10);
-            hungerGauge = new Gauge(Services, new Vector2(gaugeX, gaugeY - 60), Color.Orange, 10);
-            knowledgeGauge = new Gauge(Services, new Vector2(gaugeX, gaugeY - 120), Color.DeepSkyBlue, 0);
+            hungerGauge = new Gauge(Services, new Vector2(gaugeX - 212, gaugeY), Color.Orange, 10);
+            knowledgeGauge = new Gauge(Services, new Vector2(gaugeX - 424, gaugeY), Color.DeepSkyBlue, 0);
 
             player = new Player(Services, menuPosition, knowledgeGauge, hungerGauge, happinessGauge);
             player.Location = GameConstants.LocationType.Menu;
 
+            energyGauge = new Gauge(Services, new Vector2(10, 30), Color.LimeGreen, 18);
+            annoyednessGauge = new Gauge(Services, new Vector2(10, 90), Color.Red, 0);
+            teacher = new Teacher(Services, new Vector2(GameConstants.ScreenWidth / 2, 150), energyGauge, knowledgeGauge, annoyednessGauge, generalFontSmall, 1);
+
             locations = new Dictionary<GameConstants.LocationType, Location>();
-            foreach (GameConstants.LocationType type in new[] { GameConstants.LocationType.Menu, GameConstants.LocationType.Map })
+            foreach (GameConstants.LocationType type in new[] { GameConstants.LocationType.Menu, GameConstants.LocationType.Map,
+                                                                GameConstants.LocationType.Classroom })
                 locations[type] = new Location(Services, GraphicsDevice, spriteBatch, "Assets/Backgrounds/" + type);
         }
 
@@ -81,6 +98,17 @@ namespace C_villian
         internal void Update(GameTime gameTime, KeyboardState keyboardState)
         {
             this.keyboardState = keyboardState;
+            if (transitionText != null)
+            {
+                if (gameTime.TotalGameTime.TotalMilliseconds >= transitionEndTime)
+                {
+                    locations[player.Location].ResetFade();
+                    transitionText = null;
+                    GoTo(transitionTarget);
+                }
+                previousKeyboardState = keyboardState;
+                return;
+            }
             switch (player.Location)
             {
                 case GameConstants.LocationType.Menu:
@@ -91,6 +119,15 @@ namespace C_villian
                     break;
                 case GameConstants.LocationType.Map:
                     UpdateMap();
+                    break;
+                case GameConstants.LocationType.Classroom:
+                    teacher.Update(gameTime, keyboardState, previousKeyboardState, false, false);
+                    if (keyboardState.IsKeyDown(Keys.Space))
+                        teacher.Play(gameTime, false);
+                    // A lecture ran to its end when the clock has passed its end time; sleep or
+                    // annoyance finishes it before then.
+                    if (teacher.gameFinished)
+                        EndDay(gameTime, gameTime.TotalGameTime.TotalMilliseconds > teacher.gameEndTime);
                     break;
             }
             player.Update(gameTime, keyboardState);
@@ -108,7 +145,17 @@ namespace C_villian
                 chosenPlace++;
             player.Position = PlacePosition(chosenPlace);
 
-            if (Pressed(Keys.Escape))
+            if (Pressed(Keys.Enter) && places[chosenPlace] == GameConstants.LocationType.Classroom)
+            {
+                // Assigning Tutorials again queues the year's tutorial if it is not seen yet.
+                teacher.difficultyLevel = player.Year;
+                teacher.visitedCornerYesterday = player.VisitedCornerYesterday;
+                teacher.gameFinished = false;
+                teacher.gameEndTime = -1;
+                teacher.Tutorials = teacher.Tutorials;
+                GoTo(GameConstants.LocationType.Classroom);
+            }
+            else if (Pressed(Keys.Escape))
                 GoTo(GameConstants.LocationType.Menu);
         }
 
@@ -124,6 +171,84 @@ namespace C_villian
                 player.Reset(menuPosition);
             else if (location == GameConstants.LocationType.Map)
                 player.Position = PlacePosition(chosenPlace);
+            else if (location == GameConstants.LocationType.Classroom)
+                player.Position = classroomPosition;
+        }
+
+        /// <summary>
+        /// Ends the day after a lecture: the gauges fall, the day's counters move on, then the
+        /// year is passed, failed, or the next day starts, each behind its transition.
+        /// </summary>
+        void EndDay(GameTime gameTime, bool attended)
+        {
+            if (attended)
+                player.LectureAttendance++;
+            hungerGauge.FilledPortion -= 4;
+            happinessGauge.FilledPortion -= player.VisitedCornerToday ? 0 : player.VisitedCornerYesterday ? 2 : 4;
+            player.VisitedCornerYesterday = player.VisitedCornerToday;
+            player.VisitedCornerToday = false;
+            player.ActivitiesLeft = 2;
+            player.DaysLeft--;
+            player.Failed = hungerGauge.FilledPortion == 0 || happinessGauge.FilledPortion == 0;
+
+            if (knowledgeGauge.FilledPortion >= 20)
+            {
+                if (player.Year == 4)
+                {
+                    NewGame();
+                    StartTransition(gameTime, "You graduated!", GameConstants.yearTransitionDuration, GameConstants.LocationType.Menu);
+                    return;
+                }
+                player.Year++;
+                knowledgeGauge.FilledPortion = 0;
+                player.DaysLeft = 10;
+                StartTransition(gameTime, player.YearToString(player.Year) + " Year", GameConstants.yearTransitionDuration, GameConstants.LocationType.Map);
+            }
+            else if (player.Failed || player.DaysLeft == 0)
+            {
+                string text = "You failed your " + player.YearToString(player.Year).ToLower() + " year. Try it again!";
+                player.YearsFailed++;
+                StartYear();
+                StartTransition(gameTime, text, GameConstants.failTransitionDuration, GameConstants.LocationType.Map);
+            }
+            else
+                StartTransition(gameTime, player.DaysLeft + " days left", GameConstants.dayTransitionDuration, GameConstants.LocationType.Map);
+        }
+
+        /// <summary>
+        /// The year starts again from its first day.
+        /// </summary>
+        void StartYear()
+        {
+            player.DaysLeft = 10;
+            player.Failed = false;
+            knowledgeGauge.FilledPortion = 0;
+            hungerGauge.FilledPortion = 10;
+            happinessGauge.FilledPortion = 10;
+        }
+
+        /// <summary>
+        /// A new game: the first year, no progress and no upgrades.
+        /// </summary>
+        void NewGame()
+        {
+            StartYear();
+            player.Year = 1;
+            player.YearsFailed = 0;
+            player.LectureAttendance = 0;
+            player.ActivitiesLeft = 2;
+            player.VisitedCornerToday = false;
+            player.VisitedCornerYesterday = false;
+            player.UnlockedUpgrades.Clear();
+        }
+
+        void StartTransition(GameTime gameTime, string text, int duration, GameConstants.LocationType target)
+        {
+            // The screen is black halfway through; the text stays over it until the end.
+            locations[player.Location].FadeToBlack(duration / 2000f);
+            transitionText = text;
+            transitionEndTime = gameTime.TotalGameTime.TotalMilliseconds + duration;
+            transitionTarget = target;
         }
 
         protected override void Draw(GameTime gameTime)
@@ -132,6 +257,14 @@ namespace C_villian
             spriteBatch.Begin(samplerState: SamplerState.PointClamp);
             Location location = locations[player.Location];
             location.Draw(gameTime, spriteBatch);
+            if (!location.IsFading)
+                player.Draw(gameTime, spriteBatch);
+            if (transitionText != null)
+            {
+                DrawCentred(generalFont, transitionText, GameConstants.ScreenHeight / 2 - 10, Color.White * location.FadeCounter);
+                spriteBatch.End();
+                return;
+            }
             switch (player.Location)
             {
                 case GameConstants.LocationType.Menu:
@@ -141,9 +274,13 @@ namespace C_villian
                 case GameConstants.LocationType.Map:
                     DrawMap(gameTime);
                     break;
+                case GameConstants.LocationType.Classroom:
+                    DrawGauge(energyGauge, "Energy", new Vector2(10, 30), gameTime);
+                    DrawGauge(annoyednessGauge, "Annoyedness", new Vector2(10, 90), gameTime);
+                    spriteBatch.DrawString(generalFontSmall, "Knowledge", new Vector2(gaugeX - 424, gaugeY - 20), Color.White);
+                    teacher.Draw(gameTime, spriteBatch);
+                    break;
             }
-            if (!location.IsFading)
-                player.Draw(gameTime, spriteBatch);
             spriteBatch.End();
             base.Draw(gameTime);
         }
@@ -159,9 +296,9 @@ namespace C_villian
             string[] lines = { player.YearToString(player.Year) + " Year", "Days left: " + player.DaysLeft,
                                "Activities left: " + player.ActivitiesLeft, "Lectures attended: " + player.LectureAttendance };
             for (int i = 0; i < lines.Length; i++)
-                spriteBatch.DrawString(generalFontSmall, lines[i], new Vector2(10, 220 + i * 30), Color.White);
-            DrawGauge(knowledgeGauge, "Knowledge", new Vector2(gaugeX, gaugeY - 120), gameTime);
-            DrawGauge(hungerGauge, "Hunger", new Vector2(gaugeX, gaugeY - 60), gameTime);
+                spriteBatch.DrawString(generalFontSmall, lines[i], new Vector2(10, 200 + i * 25), Color.White);
+            DrawGauge(knowledgeGauge, "Knowledge", new Vector2(gaugeX - 424, gaugeY), gameTime);
+            DrawGauge(hungerGauge, "Hunger", new Vector2(gaugeX - 212, gaugeY), gameTime);
             DrawGauge(happinessGauge, "Happiness", new Vector2(gaugeX, gaugeY), gameTime);
         }
 

@@ -1,6 +1,4 @@
 using System;
-using C_villian;
-using Cvillian;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -11,28 +9,30 @@ using Xunit;
 namespace C_villian.Tests
 {
     /// <summary>
-    /// Runs the real Game1 on its own clock: each Frame is one 1/60 s update with the keys held.
+    /// Runs the real Game1 on its own clock: each Frame is one update and one draw with the keys
+    /// held, 1/60 s apart unless told otherwise.
     /// </summary>
-    public class GameTests : IDisposable
+    public abstract class GameTest : IDisposable
     {
         internal TestGame game = new TestGame();
         TimeSpan total = TimeSpan.Zero;
         static TimeSpan step = TimeSpan.FromSeconds(1 / 60.0);
 
-        public GameTests()
+        protected GameTest()
         {
             game.RunOneFrame();
         }
 
         public void Dispose() => game.Dispose();
 
-        internal GameTime Frame(params Keys[] keys)
+        internal void Frame(params Keys[] keys) => Frame(step, keys);
+
+        internal void Frame(TimeSpan elapsed, params Keys[] keys)
         {
-            total += step;
-            GameTime gameTime = new GameTime(total, step);
+            total += elapsed;
+            GameTime gameTime = new GameTime(total, elapsed);
             game.Update(gameTime, new KeyboardState(keys));
             game.DrawFrame(gameTime);
-            return gameTime;
         }
 
         /// <summary>
@@ -44,21 +44,24 @@ namespace C_villian.Tests
             Frame();
         }
 
-        [Fact]
-        public void StartsOnMenuWalksAndOpensMapWherePlacesAreChosen()
+        /// <summary>
+        /// From the Menu to the Map, then to the place at that index on the Map.
+        /// </summary>
+        internal void GoToPlace(int place)
         {
-            Assert.Equal(GameConstants.LocationType.Menu, game.player.Location);
-            float startX = game.player.Position.X;
-            for (int i = 0; i < 10; i++)
-                Frame(Keys.Left);
-            Assert.True(game.player.Position.X < startX);
-
             Press(Keys.Enter);
-            Assert.Equal(GameConstants.LocationType.Map, game.player.Location);
-            Vector2 atClassroom = game.player.Position;
-            Press(Keys.Right);
-            Assert.Equal(1, game.chosenPlace);
-            Assert.True(game.player.Position.X > atClassroom.X);
+            for (int i = 0; i < place; i++)
+                Press(Keys.Right);
+            Press(Keys.Enter);
+        }
+
+        /// <summary>
+        /// Frames with nothing held until the day's transition has brought the Map.
+        /// </summary>
+        internal void WaitForMap()
+        {
+            for (int i = 0; i < 600 && game.transitionText != null; i++)
+                Frame();
         }
     }
 

@@ -1,0 +1,27 @@
+using Cvillian;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace C_villian.Tests
+{
+    public class MenuMapTests : GameTest
+    {
+        [Fact]
+        public void StartsOnMenuWalksAndOpensMapWherePlacesAreChosen()
+        {
+            Assert.Equal(GameConstants.LocationType.Menu, game.player.Location);
+            float startX = game.player.Position.X;
+            for (int i = 0; i < 10; i++)
+                Frame(Keys.Left);
+            Assert.True(game.player.Position.X < startX);
+
+            Press(Keys.Enter);
+            Assert.Equal(GameConstants.LocationType.Map, game.player.Location);
+            Vector2 atClassroom = game.player.Position;
+            Press(Keys.Right);
+            Assert.Equal(1, game.chosenPlace);
+            Assert.True(game.player.Position.X > atClassroom.X);
+        }
+    }
+}
