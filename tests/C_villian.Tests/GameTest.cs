@@ -1,6 +1,7 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
 using Xunit;
 
 // Only one Game may exist at a time.
@@ -21,6 +22,9 @@ namespace C_villian.Tests
         protected GameTest()
         {
             game.RunOneFrame();
+            // A disposed Game shuts the sound system down, and sound effects start it only once a
+            // process; loading a song starts it again.
+            game.Content.Load<Song>("Assets/Music/Munchin");
         }
 
         public void Dispose() => game.Dispose();
