@@ -623,6 +623,9 @@ namespace Cvillian
         {
             songMedia = content.Load<Song>( ddrSong.SongFilePath );
             songDuration = (int)( songMedia.Duration.TotalMilliseconds );
+            // A new song can have another tempo, so the arrows' speed and travel time follow it.
+            arrowSpeed = -1 * GameConstants.arrowDimension / ddrSong.FourthNoteInterval;
+            millisecsToTop = ( GameConstants.ScreenHeight - GameConstants.topArrowStartY ) / ( -1f * arrowSpeed );
             ddrSong.Reset();
             millisecsPlayed = 0;
             currBeat = 0;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -29,6 +30,19 @@ namespace C_villian
         internal Gauge energyGauge;
         internal Gauge annoyednessGauge;
         internal Teacher teacher;
+
+        // The Corner: DDR moves its arrows between these two lists; the corner Location moves
+        // and draws them.
+        internal DDR ddr;
+        internal List<DDRSong> ddrSongs;
+        internal Gauge danceGauge;
+        internal List<Prop> stationaryArrows;
+        internal List<Prop> movingArrows;
+        internal Prop[] topArrows;
+        Texture2D arrowSheet;
+        static Rectangle arrowFrame = new Rectangle(0, 0, 196, 196);
+        bool songStarted;
+        bool cornerPlayed;
         internal Dictionary<GameConstants.LocationType, Location> locations;
 
         /// <summary>
@@ -41,6 +55,7 @@ namespace C_villian
 
         static Vector2 menuPosition = new Vector2(GameConstants.ScreenWidth / 2, 300);
         static Vector2 classroomPosition = new Vector2(GameConstants.ScreenWidth / 2, GameConstants.ScreenHeight - 10);
+        static Vector2 cornerPosition = new Vector2(60, GameConstants.ScreenHeight - 10);
 
         /// <summary>
         /// A day, year or fail transition: its text shows over the current Location's fade until
@@ -82,8 +97,52 @@ namespace C_villian
 
             locations = new Dictionary<GameConstants.LocationType, Location>();
             foreach (GameConstants.LocationType type in new[] { GameConstants.LocationType.Menu, GameConstants.LocationType.Map,
-                                                                GameConstants.LocationType.Classroom })
+                                                                GameConstants.LocationType.Classroom, GameConstants.LocationType.Corner })
                 locations[type] = new Location(Services, GraphicsDevice, spriteBatch, "Assets/Backgrounds/" + type);
+
+            LoadCorner();
+        }
+
+        /// <summary>
+        /// The songs, the arrows in their lanes (left, down, up, right, turned as DDR reads them)
+        /// and the DDR game that plays them.
+        /// </summary>
+        void LoadCorner()
+        {
+            // Beat changes read "<fourthNote> quarter|half" and double arrows "<fourthNote> <dir>
+            // <dir>". Arrows go out from fourth note 7 until the song's last fourth note, and a
+            // segment's first note still follows the segment before it: Song1 sends 34 + 10 + 20
+            // arrows and 3 more for its doubles, Song2 12 + 30 and 2 more.
+            ddrSongs = new List<DDRSong>
+            {
+                new DDRSong("Assets/Music/DDRSong1", 120, 67, new List<string> { "0 quarter", "40 half", "60 quarter" },
+                            new List<string> { "20 left right", "50 up down", "70 left up" }),
+                new DDRSong("Assets/Music/DDRSong2", 100, 44, new List<string> { "0 half", "30 quarter" },
+                            new List<string> { "16 left up", "40 down right" })
+            };
+            Location corner = locations[GameConstants.LocationType.Corner];
+            arrowSheet = corner.Content.Load<Texture2D>("Assets/Minigames/Corner/DDRArrows");
+            float[] laneRotations = { (float)Math.PI / 2f, 0f, (float)Math.PI, -(float)Math.PI / 2f };
+            float scale = GameConstants.arrowDimension / 196f;
+            Vector2 origin = new Vector2(98, 98);
+            topArrows = new Prop[4];
+            stationaryArrows = new List<Prop>();
+            movingArrows = new List<Prop>();
+            for (int lane = 0; lane < 4; lane++)
+            {
+                int x = GameConstants.arrowStartX + lane * GameConstants.arrowSpacing;
+                topArrows[lane] = new Prop(Services, arrowSheet, new Vector2(x, GameConstants.topArrowStartY), arrowFrame, origin, scale, laneRotations[lane]);
+                corner.AddProp(topArrows[lane]);
+                for (int i = 0; i < 8; i++)
+                {
+                    Prop arrow = new Prop(Services, arrowSheet, new Vector2(x, GameConstants.ScreenHeight + GameConstants.arrowDimension / 2), arrowFrame, origin, scale, laneRotations[lane]);
+                    corner.AddProp(arrow);
+                    stationaryArrows.Add(arrow);
+                }
+            }
+            danceGauge = new Gauge(Services, new Vector2(10, 0), Color.HotPink, 10);
+            ddr = new DDR(Services, corner, ddrSongs[new Random().Next(ddrSongs.Count)], danceGauge, happinessGauge,
+                          ref topArrows[0], ref topArrows[1], ref topArrows[2], ref topArrows[3]);
         }
 
         protected override void Update(GameTime gameTime)
@@ -129,6 +188,9 @@ namespace C_villian
                     if (teacher.gameFinished)
                         EndDay(gameTime, gameTime.TotalGameTime.TotalMilliseconds > teacher.gameEndTime);
                     break;
+                case GameConstants.LocationType.Corner:
+                    UpdateCorner(gameTime);
+                    break;
             }
             player.Update(gameTime, keyboardState);
             locations[player.Location].Update(gameTime);
@@ -155,8 +217,41 @@ namespace C_villian
                 teacher.Tutorials = teacher.Tutorials;
                 GoTo(GameConstants.LocationType.Classroom);
             }
+            else if (Pressed(Keys.Enter) && places[chosenPlace] == GameConstants.LocationType.Corner && player.ActivitiesLeft > 0)
+            {
+                player.ActivitiesLeft--;
+                if (cornerPlayed)
+                    ddr.SetRandomSong(ddrSongs, ref stationaryArrows, ref movingArrows);
+                cornerPlayed = true;
+                songStarted = false;
+                GoTo(GameConstants.LocationType.Corner);
+            }
             else if (Pressed(Keys.Escape))
                 GoTo(GameConstants.LocationType.Menu);
+        }
+
+        void UpdateCorner(GameTime gameTime)
+        {
+            // The top arrows go back to the plain sheet and frame, so a flash lasts only while
+            // DDR sets it again.
+            foreach (Prop arrow in topArrows)
+            {
+                arrow.Image = arrowSheet;
+                arrow.SourceRect = arrowFrame;
+            }
+            ddr.Update(gameTime, keyboardState, previousKeyboardState, ref stationaryArrows, ref movingArrows);
+            if (!ddr.DDRTutorial.Display)
+                ddr.ShownTutorial = true;
+            if (!songStarted && !ddr.DDRTutorial.Display && keyboardState.IsKeyDown(Keys.Space))
+            {
+                ddr.Play(gameTime, player.Year, false, false);
+                songStarted = true;
+            }
+            if (ddr.GameOver && locations[GameConstants.LocationType.Corner].FadeCounter == 1 && Pressed(Keys.Enter))
+            {
+                player.VisitedCornerToday = true;
+                GoTo(GameConstants.LocationType.Map);
+            }
         }
 
         static Vector2 PlacePosition(int place) => new Vector2(100 + place * 140, 150);
@@ -173,6 +268,8 @@ namespace C_villian
                 player.Position = PlacePosition(chosenPlace);
             else if (location == GameConstants.LocationType.Classroom)
                 player.Position = classroomPosition;
+            else if (location == GameConstants.LocationType.Corner)
+                player.Position = cornerPosition;
         }
 
         /// <summary>
@@ -279,6 +376,9 @@ namespace C_villian
                     DrawGauge(annoyednessGauge, "Annoyedness", new Vector2(10, 90), gameTime);
                     spriteBatch.DrawString(generalFontSmall, "Knowledge", new Vector2(gaugeX - 424, gaugeY - 20), Color.White);
                     teacher.Draw(gameTime, spriteBatch);
+                    break;
+                case GameConstants.LocationType.Corner:
+                    ddr.Draw(gameTime, spriteBatch);
                     break;
             }
             spriteBatch.End();
