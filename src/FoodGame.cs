@@ -163,7 +163,7 @@ namespace Cvillian
             // page; once passed, it is marked seen and never shown again.
             if (this.difficultyLevel == 1 && !this.tutorials[0])
             {
-                if (this.tutorial1Popup.Display && this.tutorial1Popup.TextListIndex != this.tutorial1TextList.Count-1)
+                if (this.tutorial1Popup.Display && this.tutorial1Popup.TextListIndex != this.tutorial1TextList.Count)
                 {
                     return;
                 } else
@@ -173,7 +173,7 @@ namespace Cvillian
                 }
             } else if (this.difficultyLevel == 2 && !this.tutorials[1])
             {
-                if (this.tutorial2Popup.Display && this.tutorial2Popup.TextListIndex != this.tutorial2TextList.Count - 1)
+                if (this.tutorial2Popup.Display && this.tutorial2Popup.TextListIndex != this.tutorial2TextList.Count)
                 {
                     return;
                 }
@@ -184,7 +184,7 @@ namespace Cvillian
                 }
             } else if (this.difficultyLevel == 3 && !this.tutorials[2])
             {
-                if (this.tutorial3Popup.Display && this.tutorial3Popup.TextListIndex != this.tutorial3TextList.Count - 1)
+                if (this.tutorial3Popup.Display && this.tutorial3Popup.TextListIndex != this.tutorial3TextList.Count)
                 {
                     return;
                 } else
@@ -194,7 +194,7 @@ namespace Cvillian
                 }
             } else if (this.difficultyLevel == 4 && !this.tutorials[3])
             {
-                if (this.tutorial4Popup.Display && this.tutorial4Popup.TextListIndex != this.tutorial4TextList.Count - 1)
+                if (this.tutorial4Popup.Display && this.tutorial4Popup.TextListIndex != this.tutorial4TextList.Count)
                 {
                     return;
                 } else

@@ -43,6 +43,11 @@ namespace C_villian
         static Rectangle arrowFrame = new Rectangle(0, 0, 196, 196);
         bool songStarted;
         bool cornerPlayed;
+
+        // Runk: the foods (good, ok, empty, gross), then the hand, then the bite, in the order
+        // FoodGame indexes them; FoodGame moves and draws them itself.
+        internal FoodGame foodGame;
+        internal List<Prop> foodProps;
         internal Dictionary<GameConstants.LocationType, Location> locations;
 
         /// <summary>
@@ -56,6 +61,7 @@ namespace C_villian
         static Vector2 menuPosition = new Vector2(GameConstants.ScreenWidth / 2, 300);
         static Vector2 classroomPosition = new Vector2(GameConstants.ScreenWidth / 2, GameConstants.ScreenHeight - 10);
         static Vector2 cornerPosition = new Vector2(60, GameConstants.ScreenHeight - 10);
+        static Vector2 runkPosition = new Vector2(520, GameConstants.ScreenHeight - 10);
 
         /// <summary>
         /// A day, year or fail transition: its text shows over the current Location's fade until
@@ -97,10 +103,12 @@ namespace C_villian
 
             locations = new Dictionary<GameConstants.LocationType, Location>();
             foreach (GameConstants.LocationType type in new[] { GameConstants.LocationType.Menu, GameConstants.LocationType.Map,
-                                                                GameConstants.LocationType.Classroom, GameConstants.LocationType.Corner })
+                                                                GameConstants.LocationType.Classroom, GameConstants.LocationType.Corner,
+                                                                GameConstants.LocationType.Runk })
                 locations[type] = new Location(Services, GraphicsDevice, spriteBatch, "Assets/Backgrounds/" + type);
 
             LoadCorner();
+            LoadRunk();
         }
 
         /// <summary>
@@ -143,6 +151,30 @@ namespace C_villian
             danceGauge = new Gauge(Services, new Vector2(10, 0), Color.HotPink, 10);
             ddr = new DDR(Services, corner, ddrSongs[new Random().Next(ddrSongs.Count)], danceGauge, happinessGauge,
                           ref topArrows[0], ref topArrows[1], ref topArrows[2], ref topArrows[3]);
+        }
+
+        /// <summary>
+        /// The food sheet has one row of 32x32 cells: the good images, the ok, the empty and the
+        /// gross ones. There are two props for each empty and each gross image.
+        /// </summary>
+        void LoadRunk()
+        {
+            Texture2D foodSheet = Content.Load<Texture2D>("Assets/Minigames/Runk/Foods");
+            Vector2 parked = new Vector2(-100, -100);
+            int[] propCounts = { GameConstants.goodFoodProps, GameConstants.okFoodProps, GameConstants.emptyFoodProps, GameConstants.grossFoodProps };
+            int[] assetCounts = { GameConstants.goodFoodAssets, GameConstants.okFoodAssets, GameConstants.emptyFoodAssets, GameConstants.grossFoodAssets };
+            foodProps = new List<Prop>();
+            int firstCell = 0;
+            for (int category = 0; category < 4; category++)
+            {
+                for (int i = 0; i < propCounts[category]; i++)
+                    foodProps.Add(new Prop(Services, foodSheet, parked, new Rectangle(32 * (firstCell + i % assetCounts[category]), 0, 32, 32), default,
+                                           category == 0 ? GameConstants.goodScale : GameConstants.badScale));
+                firstCell += assetCounts[category];
+            }
+            foodProps.Add(new Prop(Services, "Assets/Minigames/Runk/Hand", parked, new Rectangle(0, 0, 30, 45), default, GameConstants.handScale));
+            foodProps.Add(new Prop(Services, "Assets/Minigames/Runk/Munch", parked, new Rectangle(0, 0, 32, 32)));
+            foodGame = new FoodGame(Services, foodProps, hungerGauge, generalFontSmall);
         }
 
         protected override void Update(GameTime gameTime)
@@ -191,6 +223,16 @@ namespace C_villian
                 case GameConstants.LocationType.Corner:
                     UpdateCorner(gameTime);
                     break;
+                case GameConstants.LocationType.Runk:
+                    // Once Update says the round is over, Play is not called again.
+                    if (foodGame.Update(gameTime, keyboardState, previousKeyboardState, player.Position))
+                    {
+                        if (Pressed(Keys.Enter))
+                            GoTo(GameConstants.LocationType.Map);
+                    }
+                    else if (keyboardState.IsKeyDown(Keys.Space))
+                        foodGame.Play(gameTime, false, false);
+                    break;
             }
             player.Update(gameTime, keyboardState);
             locations[player.Location].Update(gameTime);
@@ -225,6 +267,12 @@ namespace C_villian
                 cornerPlayed = true;
                 songStarted = false;
                 GoTo(GameConstants.LocationType.Corner);
+            }
+            else if (Pressed(Keys.Enter) && places[chosenPlace] == GameConstants.LocationType.Runk && player.ActivitiesLeft > 0)
+            {
+                player.ActivitiesLeft--;
+                foodGame.Reset(player.Year);
+                GoTo(GameConstants.LocationType.Runk);
             }
             else if (Pressed(Keys.Escape))
                 GoTo(GameConstants.LocationType.Menu);
@@ -270,6 +318,8 @@ namespace C_villian
                 player.Position = classroomPosition;
             else if (location == GameConstants.LocationType.Corner)
                 player.Position = cornerPosition;
+            else if (location == GameConstants.LocationType.Runk)
+                player.Position = runkPosition;
         }
 
         /// <summary>
@@ -379,6 +429,10 @@ namespace C_villian
                     break;
                 case GameConstants.LocationType.Corner:
                     ddr.Draw(gameTime, spriteBatch);
+                    break;
+                case GameConstants.LocationType.Runk:
+                    foodGame.Draw(gameTime, spriteBatch);
+                    DrawGauge(hungerGauge, "Hunger", new Vector2(gaugeX - 212, gaugeY), gameTime);
                     break;
             }
             spriteBatch.End();
