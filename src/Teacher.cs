@@ -544,10 +544,10 @@ namespace Cvillian
                 // Not constantly pressing space drains energy and raises knowledge.
                 else
                 {
-                    // Not using the phone loses 6 energy per second, or 8 with marathoner.
+                    // Not using the phone loses 8 energy per second, or 6 with marathoner.
                     // Knowledge rises by 0.2 per second, so the cap of 30 is about 150 seconds
                     // away.
-                    energy -= (marathoner ? 8 : 6) * elapsed;
+                    energy -= (marathoner ? 6 : 8) * elapsed;
                     annoyedness -= elapsed / 64;
                     knowledge += elapsed / 5;
                 }

@@ -48,6 +48,12 @@ namespace C_villian
         // FoodGame indexes them; FoodGame moves and draws them itself.
         internal FoodGame foodGame;
         internal List<Prop> foodProps;
+
+        // Upgrades, one per flag that the minigames take, in this order; the player stands under
+        // the chosen one.
+        internal List<Upgrade> upgrades;
+        internal int chosenUpgrade;
+        const int perfectionish = 0, dancingMachine = 1, freshman15 = 2, peptoBismol = 3, marathoner = 4, gracePeriod = 5, partyAnimal = 6;
         internal Dictionary<GameConstants.LocationType, Location> locations;
 
         /// <summary>
@@ -104,11 +110,12 @@ namespace C_villian
             locations = new Dictionary<GameConstants.LocationType, Location>();
             foreach (GameConstants.LocationType type in new[] { GameConstants.LocationType.Menu, GameConstants.LocationType.Map,
                                                                 GameConstants.LocationType.Classroom, GameConstants.LocationType.Corner,
-                                                                GameConstants.LocationType.Runk })
+                                                                GameConstants.LocationType.Runk, GameConstants.LocationType.Upgrades })
                 locations[type] = new Location(Services, GraphicsDevice, spriteBatch, "Assets/Backgrounds/" + type);
 
             LoadCorner();
             LoadRunk();
+            LoadUpgrades();
         }
 
         /// <summary>
@@ -177,6 +184,37 @@ namespace C_villian
             foodGame = new FoodGame(Services, foodProps, hungerGauge, generalFontSmall);
         }
 
+        void LoadUpgrades()
+        {
+            string[,] texts =
+            {
+                { "Perfectionish", "A wider window for a \"Perfect!!\" at the Corner." },
+                { "Dancing Machine", "Combos of four or more at the Corner score 10% more." },
+                { "Freshman 15", "Healthy foods at Runk refill twice the hunger." },
+                { "Pepto Bismol", "The first gross food at Runk drains no hunger." },
+                { "Marathoner", "Paying attention in lecture drains less energy." },
+                { "Grace Period", "The professor gets annoyed half as fast by your phone." },
+                { "Party Animal", "A night at the Corner takes less of the next lecture's energy." }
+            };
+            Location shop = locations[GameConstants.LocationType.Upgrades];
+            upgrades = new List<Upgrade>();
+            for (int i = 0; i < texts.GetLength(0); i++)
+            {
+                Prop icon = new Prop(Services, "Assets/Icons/Upgrades", IconPosition(i), new Rectangle(i * GameConstants.iconDimension, 0, GameConstants.iconDimension, GameConstants.iconDimension));
+                shop.AddProp(icon);
+                upgrades.Add(new Upgrade(texts[i, 0], texts[i, 1], icon));
+            }
+        }
+
+        static Vector2 IconPosition(int index) => new Vector2(155 + index * (GameConstants.iconDimension + GameConstants.iconMargin.X), 80);
+
+        bool Unlocked(int upgrade) => player.UnlockedUpgrades.Contains(upgrades[upgrade]);
+
+        /// <summary>
+        /// One pick for each year passed.
+        /// </summary>
+        int PicksLeft => player.Year - 1 - player.UnlockedUpgrades.Count;
+
         protected override void Update(GameTime gameTime)
         {
             Update(gameTime, Keyboard.GetState());
@@ -212,9 +250,9 @@ namespace C_villian
                     UpdateMap();
                     break;
                 case GameConstants.LocationType.Classroom:
-                    teacher.Update(gameTime, keyboardState, previousKeyboardState, false, false);
+                    teacher.Update(gameTime, keyboardState, previousKeyboardState, Unlocked(marathoner), Unlocked(gracePeriod));
                     if (keyboardState.IsKeyDown(Keys.Space))
-                        teacher.Play(gameTime, false);
+                        teacher.Play(gameTime, Unlocked(partyAnimal));
                     // A lecture ran to its end when the clock has passed its end time; sleep or
                     // annoyance finishes it before then.
                     if (teacher.gameFinished)
@@ -231,7 +269,10 @@ namespace C_villian
                             GoTo(GameConstants.LocationType.Map);
                     }
                     else if (keyboardState.IsKeyDown(Keys.Space))
-                        foodGame.Play(gameTime, false, false);
+                        foodGame.Play(gameTime, Unlocked(freshman15), Unlocked(peptoBismol));
+                    break;
+                case GameConstants.LocationType.Upgrades:
+                    UpdateUpgrades();
                     break;
             }
             player.Update(gameTime, keyboardState);
@@ -274,8 +315,24 @@ namespace C_villian
                 foodGame.Reset(player.Year);
                 GoTo(GameConstants.LocationType.Runk);
             }
+            else if (Pressed(Keys.Enter) && places[chosenPlace] == GameConstants.LocationType.Upgrades)
+                GoTo(GameConstants.LocationType.Upgrades);
             else if (Pressed(Keys.Escape))
                 GoTo(GameConstants.LocationType.Menu);
+        }
+
+        void UpdateUpgrades()
+        {
+            if (Pressed(Keys.Left) && chosenUpgrade > 0)
+                chosenUpgrade--;
+            else if (Pressed(Keys.Right) && chosenUpgrade < upgrades.Count - 1)
+                chosenUpgrade++;
+            player.Position = IconPosition(chosenUpgrade) + new Vector2(GameConstants.iconDimension / 2, 270);
+
+            if (Pressed(Keys.Enter) && PicksLeft > 0 && !Unlocked(chosenUpgrade))
+                player.UnlockedUpgrades.Add(upgrades[chosenUpgrade]);
+            else if (Pressed(Keys.Escape))
+                GoTo(GameConstants.LocationType.Map);
         }
 
         void UpdateCorner(GameTime gameTime)
@@ -292,7 +349,7 @@ namespace C_villian
                 ddr.ShownTutorial = true;
             if (!songStarted && !ddr.DDRTutorial.Display && keyboardState.IsKeyDown(Keys.Space))
             {
-                ddr.Play(gameTime, player.Year, false, false);
+                ddr.Play(gameTime, player.Year, Unlocked(perfectionish), Unlocked(dancingMachine));
                 songStarted = true;
             }
             if (ddr.GameOver && locations[GameConstants.LocationType.Corner].FadeCounter == 1 && Pressed(Keys.Enter))
@@ -434,6 +491,9 @@ namespace C_villian
                     foodGame.Draw(gameTime, spriteBatch);
                     DrawGauge(hungerGauge, "Hunger", new Vector2(gaugeX - 212, gaugeY), gameTime);
                     break;
+                case GameConstants.LocationType.Upgrades:
+                    DrawUpgrades();
+                    break;
             }
             spriteBatch.End();
             base.Draw(gameTime);
@@ -463,6 +523,18 @@ namespace C_villian
         {
             spriteBatch.DrawString(generalFontSmall, label, gaugePosition + new Vector2(0, -20), Color.White);
             gauge.Draw(gameTime, spriteBatch);
+        }
+
+        void DrawUpgrades()
+        {
+            DrawCentred(generalFont, "Upgrades", 20, Color.White);
+            for (int i = 0; i < upgrades.Count; i++)
+                if (Unlocked(i))
+                    spriteBatch.DrawString(generalFontSmall, "Got", IconPosition(i) + new Vector2(3, GameConstants.iconDimension + 2), Color.Yellow);
+            Upgrade chosen = upgrades[chosenUpgrade];
+            DrawCentred(generalFont, chosen.Name + (Unlocked(chosenUpgrade) ? " (unlocked)" : ""), 150, Color.Yellow);
+            DrawCentred(generalFontSmall, chosen.Description, 180, Color.White);
+            DrawCentred(generalFontSmall, "Picks left: " + PicksLeft + "    \"Enter\" unlocks, \"Escape\" goes back", 210, Color.White);
         }
 
         void DrawCentred(SpriteFont font, string text, float y, Color color)
