@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using Newtonsoft.Json;
 using Cvillian;
 
 namespace C_villian
@@ -77,6 +80,19 @@ namespace C_villian
         double transitionEndTime;
         GameConstants.LocationType transitionTarget;
 
+        /// <summary>
+        /// The one-time popup on screen, if any; each of these flags marks one shown, and they
+        /// are saved so that none shows twice.
+        /// </summary>
+        internal Popup popup;
+        internal bool hasHadLowHunger;
+        internal bool hasHadLowHappiness;
+        internal bool hasWarnedAboutLecture;
+        internal bool hasMissedALecture;
+        internal bool receivedAcademicAward;
+
+        internal static string savePath = Path.Combine(AppContext.BaseDirectory, "save.json");
+
         // Happiness sits under the "Happiness" label that DDR draws; hunger and knowledge stand
         // in the same row to its left, clear of the minigames' timer gauge.
         static int gaugeX = GameConstants.ScreenWidth - GameConstants.gaugeWidth - 10;
@@ -116,6 +132,8 @@ namespace C_villian
             LoadCorner();
             LoadRunk();
             LoadUpgrades();
+            if (File.Exists(savePath))
+                Load(JsonConvert.DeserializeObject<SaveData>(File.ReadAllText(savePath)));
         }
 
         /// <summary>
@@ -179,7 +197,9 @@ namespace C_villian
                                            category == 0 ? GameConstants.goodScale : GameConstants.badScale));
                 firstCell += assetCounts[category];
             }
-            foodProps.Add(new Prop(Services, "Assets/Minigames/Runk/Hand", parked, new Rectangle(0, 0, 30, 45), default, GameConstants.handScale));
+            // The hand waits below the screen, where FoodGame parks it after a bite, clear of the
+            // parked foods it would otherwise grab.
+            foodProps.Add(new Prop(Services, "Assets/Minigames/Runk/Hand", new Vector2(-100, GameConstants.ScreenHeight + 100), new Rectangle(0, 0, 30, 45), default, GameConstants.handScale));
             foodProps.Add(new Prop(Services, "Assets/Minigames/Runk/Munch", parked, new Rectangle(0, 0, 32, 32)));
             foodGame = new FoodGame(Services, foodProps, hungerGauge, generalFontSmall);
         }
@@ -215,6 +235,80 @@ namespace C_villian
         /// </summary>
         int PicksLeft => player.Year - 1 - player.UnlockedUpgrades.Count;
 
+        void Load(SaveData data)
+        {
+            player.Year = data.Year;
+            player.YearsFailed = data.YearsFailed;
+            player.DaysLeft = data.DaysLeft;
+            player.LectureAttendance = data.LectureAttendance;
+            player.VisitedCornerYesterday = data.VisitedCornerYesterday;
+            player.ActivitiesLeft = data.ActivitiesLeft;
+            happinessGauge.FilledPortion = data.happinessGaugeFilled;
+            hungerGauge.FilledPortion = data.hungerGaugeFilled;
+            knowledgeGauge.FilledPortion = data.knowledgeGaugeFilled;
+            player.UnlockedUpgrades = upgrades.Where((upgrade, i) => (data.UnlockedUpgrades & 1 << i) != 0).ToList();
+            // Teacher shows its first tutorial from the start; a seen one is hidden again.
+            teacher.Tutorials = data.ClassroomTutorials;
+            if (data.ClassroomTutorials[0])
+                teacher.tutorial1Popup.Hide();
+            foodGame.Tutorials = data.FoodGameTutorials;
+            ddr.ShownTutorial = data.DDRTutorial;
+            if (data.DDRTutorial)
+                ddr.DDRTutorial.Hide();
+            receivedAcademicAward = data.receivedAcademicAward;
+            hasMissedALecture = data.hasMissedALecture;
+            hasHadLowHunger = data.hasHadLowHunger;
+            hasHadLowHappiness = data.hasHadLowHappiness;
+            hasWarnedAboutLecture = data.hasWarnedAboutLecture;
+        }
+
+        /// <summary>
+        /// The game is saved on the way out, by Escape on the Menu or by closing the window.
+        /// </summary>
+        protected override void OnExiting(object sender, ExitingEventArgs args)
+        {
+            Save();
+            base.OnExiting(sender, args);
+        }
+
+        void Save()
+        {
+            SaveData data = new SaveData
+            {
+                Year = player.Year,
+                YearsFailed = player.YearsFailed,
+                DaysLeft = player.DaysLeft,
+                LectureAttendance = player.LectureAttendance,
+                VisitedCornerYesterday = player.VisitedCornerYesterday,
+                ActivitiesLeft = player.ActivitiesLeft,
+                happinessGaugeFilled = happinessGauge.FilledPortion,
+                hungerGaugeFilled = hungerGauge.FilledPortion,
+                knowledgeGaugeFilled = knowledgeGauge.FilledPortion,
+                UnlockedUpgrades = Enumerable.Range(0, upgrades.Count).Where(Unlocked).Sum(i => 1 << i),
+                ClassroomTutorials = teacher.Tutorials,
+                FoodGameTutorials = foodGame.Tutorials,
+                DDRTutorial = ddr.ShownTutorial,
+                receivedAcademicAward = receivedAcademicAward,
+                hasMissedALecture = hasMissedALecture,
+                hasHadLowHunger = hasHadLowHunger,
+                hasHadLowHappiness = hasHadLowHappiness,
+                hasWarnedAboutLecture = hasWarnedAboutLecture
+            };
+            File.WriteAllText(savePath, JsonConvert.SerializeObject(data));
+        }
+
+        /// <summary>
+        /// Shows a one-time popup when its flag is not set yet, and sets it.
+        /// </summary>
+        bool ShowOnce(ref bool shown, string text)
+        {
+            if (shown)
+                return false;
+            shown = true;
+            popup = new Popup(Services, text, generalFontSmall, true, default, true);
+            return true;
+        }
+
         protected override void Update(GameTime gameTime)
         {
             Update(gameTime, Keyboard.GetState());
@@ -227,6 +321,13 @@ namespace C_villian
         internal void Update(GameTime gameTime, KeyboardState keyboardState)
         {
             this.keyboardState = keyboardState;
+            // While a popup is displayed, Enter only closes it.
+            if (popup != null && popup.Display)
+            {
+                popup.Update(keyboardState, previousKeyboardState);
+                previousKeyboardState = keyboardState;
+                return;
+            }
             if (transitionText != null)
             {
                 if (gameTime.TotalGameTime.TotalMilliseconds >= transitionEndTime)
@@ -290,7 +391,13 @@ namespace C_villian
                 chosenPlace++;
             player.Position = PlacePosition(chosenPlace);
 
-            if (Pressed(Keys.Enter) && places[chosenPlace] == GameConstants.LocationType.Classroom)
+            if ((hungerGauge.FilledPortion <= 5 && ShowOnce(ref hasHadLowHunger, "Your student is getting hungry! Eat at Runk to fill the hunger gauge again."))
+                || (happinessGauge.FilledPortion <= 5 && ShowOnce(ref hasHadLowHappiness, "Your student is getting unhappy! Dance at the Corner to fill the happiness gauge again.")))
+                return;
+            bool activityChosen = places[chosenPlace] == GameConstants.LocationType.Corner || places[chosenPlace] == GameConstants.LocationType.Runk;
+            if (Pressed(Keys.Enter) && activityChosen && player.ActivitiesLeft == 0)
+                ShowOnce(ref hasWarnedAboutLecture, "No activities are left today. Go to the lecture in the Classroom to end the day.");
+            else if (Pressed(Keys.Enter) && places[chosenPlace] == GameConstants.LocationType.Classroom)
             {
                 // Assigning Tutorials again queues the year's tutorial if it is not seen yet.
                 teacher.difficultyLevel = player.Year;
@@ -330,7 +437,10 @@ namespace C_villian
             player.Position = IconPosition(chosenUpgrade) + new Vector2(GameConstants.iconDimension / 2, 270);
 
             if (Pressed(Keys.Enter) && PicksLeft > 0 && !Unlocked(chosenUpgrade))
+            {
                 player.UnlockedUpgrades.Add(upgrades[chosenUpgrade]);
+                Save();
+            }
             else if (Pressed(Keys.Escape))
                 GoTo(GameConstants.LocationType.Map);
         }
@@ -387,6 +497,8 @@ namespace C_villian
         {
             if (attended)
                 player.LectureAttendance++;
+            else
+                ShowOnce(ref hasMissedALecture, "You missed part of the lecture, so it does not count as attended.");
             hungerGauge.FilledPortion -= 4;
             happinessGauge.FilledPortion -= player.VisitedCornerToday ? 0 : player.VisitedCornerYesterday ? 2 : 4;
             player.VisitedCornerYesterday = player.VisitedCornerToday;
@@ -397,9 +509,11 @@ namespace C_villian
 
             if (knowledgeGauge.FilledPortion >= 20)
             {
+                ShowOnce(ref receivedAcademicAward, "Your knowledge gauge is full: you received an academic award!");
                 if (player.Year == 4)
                 {
                     NewGame();
+                    File.Delete(savePath);
                     StartTransition(gameTime, "You graduated!", GameConstants.yearTransitionDuration, GameConstants.LocationType.Menu);
                     return;
                 }
@@ -417,6 +531,7 @@ namespace C_villian
             }
             else
                 StartTransition(gameTime, player.DaysLeft + " days left", GameConstants.dayTransitionDuration, GameConstants.LocationType.Map);
+            Save();
         }
 
         /// <summary>
@@ -464,12 +579,8 @@ namespace C_villian
             if (!location.IsFading)
                 player.Draw(gameTime, spriteBatch);
             if (transitionText != null)
-            {
                 DrawCentred(generalFont, transitionText, GameConstants.ScreenHeight / 2 - 10, Color.White * location.FadeCounter);
-                spriteBatch.End();
-                return;
-            }
-            switch (player.Location)
+            else switch (player.Location)
             {
                 case GameConstants.LocationType.Menu:
                     DrawCentred(generalFont, player.YearToString(player.Year) + " Year", 60, Color.White);
@@ -495,6 +606,7 @@ namespace C_villian
                     DrawUpgrades();
                     break;
             }
+            popup?.Draw(spriteBatch);
             spriteBatch.End();
             base.Draw(gameTime);
         }

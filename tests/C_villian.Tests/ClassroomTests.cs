@@ -86,6 +86,9 @@ namespace C_villian.Tests
         {
             Press(Keys.Enter);
             game.hungerGauge.FilledPortion = 4;
+            // The Map warns of low hunger once.
+            Frame();
+            Press(Keys.Enter);
             StartLecture();
             AttendLecture();
             WaitForMap();

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -15,12 +16,20 @@ namespace C_villian.Tests
     /// </summary>
     public abstract class GameTest : IDisposable
     {
-        internal TestGame game = new TestGame();
+        internal TestGame game;
         TimeSpan total = TimeSpan.Zero;
         static TimeSpan step = TimeSpan.FromSeconds(1 / 60.0);
 
         protected GameTest()
         {
+            // Each test starts a new game.
+            File.Delete(Game1.savePath);
+            StartGame();
+        }
+
+        internal void StartGame()
+        {
+            game = new TestGame();
             game.RunOneFrame();
             // A disposed Game shuts the sound system down, and sound effects start it only once a
             // process; loading a song starts it again.
@@ -60,12 +69,17 @@ namespace C_villian.Tests
         }
 
         /// <summary>
-        /// Frames with nothing held until the day's transition has brought the Map.
+        /// Frames with nothing held until the day's transition has brought the Map; Enter closes
+        /// a one-time popup on the way.
         /// </summary>
         internal void WaitForMap()
         {
             for (int i = 0; i < 600 && game.transitionText != null; i++)
+            {
+                if (game.popup != null && game.popup.Display)
+                    Press(Keys.Enter);
                 Frame();
+            }
         }
     }
 

@@ -56,7 +56,7 @@ namespace C_villian.Tests
                 Frame();
             Press(Keys.Enter);
             Assert.Equal(GameConstants.LocationType.Runk, game.player.Location);
-            for (int i = 0; i < 60; i++)
+            for (int i = 0; i < 2 * 60; i++)
                 Frame();
             Press(Keys.Enter);
             Assert.Equal(GameConstants.LocationType.Map, game.player.Location);
