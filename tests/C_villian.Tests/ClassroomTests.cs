@@ -8,21 +8,6 @@ namespace C_villian.Tests
     public class ClassroomTests : GameTest
     {
         /// <summary>
-        /// From the Map into the Classroom: pages the tutorial away, then holds Space until the
-        /// lecture is under way.
-        /// </summary>
-        void StartLecture()
-        {
-            Press(Keys.Enter);
-            Assert.Equal(GameConstants.LocationType.Classroom, game.player.Location);
-            for (int i = 0; i < 10; i++)
-                Press(Keys.Enter);
-            for (int i = 0; i < 100 && game.teacher.gameEndTime < 0; i++)
-                Frame(Keys.Space);
-            Assert.True(game.teacher.gameEndTime > 0);
-        }
-
-        /// <summary>
         /// Five attentive seconds, then one long frame past the lecture's end.
         /// </summary>
         void AttendLecture()

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Cvillian;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -66,6 +67,21 @@ namespace C_villian.Tests
             for (int i = 0; i < place; i++)
                 Press(Keys.Right);
             Press(Keys.Enter);
+        }
+
+        /// <summary>
+        /// From the Map into the Classroom: pages the tutorial away, then holds Space until the
+        /// lecture is under way.
+        /// </summary>
+        internal void StartLecture()
+        {
+            Press(Keys.Enter);
+            Assert.Equal(GameConstants.LocationType.Classroom, game.player.Location);
+            for (int i = 0; i < 10; i++)
+                Press(Keys.Enter);
+            for (int i = 0; i < 100 && game.teacher.gameEndTime < 0; i++)
+                Frame(Keys.Space);
+            Assert.True(game.teacher.gameEndTime > 0);
         }
 
         /// <summary>

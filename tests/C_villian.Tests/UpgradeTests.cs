@@ -30,11 +30,7 @@ namespace C_villian.Tests
         {
             for (int i = 0; i < 3; i++)
                 Press(Keys.Left);
-            Press(Keys.Enter);
-            for (int i = 0; i < 10; i++)
-                Press(Keys.Enter);
-            for (int i = 0; i < 100 && game.teacher.gameEndTime < 0; i++)
-                Frame(Keys.Space);
+            StartLecture();
             Frame(Keys.Up);
             float energy = game.teacher.energy;
             for (int i = 0; i < 60; i++)
