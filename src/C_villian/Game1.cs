@@ -64,7 +64,6 @@ namespace C_villian
         /// </summary>
         static GameConstants.LocationType[] places = { GameConstants.LocationType.Classroom, GameConstants.LocationType.Corner,
                                                        GameConstants.LocationType.Runk, GameConstants.LocationType.Upgrades };
-        static string[] placeNames = { "Classroom", "Corner", "Runk", "Upgrades" };
         internal int chosenPlace;
 
         static Vector2 menuPosition = new Vector2(GameConstants.ScreenWidth / 2, 300);
@@ -407,7 +406,7 @@ namespace C_villian
                 teacher.Tutorials = teacher.Tutorials;
                 GoTo(GameConstants.LocationType.Classroom);
             }
-            else if (Pressed(Keys.Enter) && places[chosenPlace] == GameConstants.LocationType.Corner && player.ActivitiesLeft > 0)
+            else if (Pressed(Keys.Enter) && places[chosenPlace] == GameConstants.LocationType.Corner)
             {
                 player.ActivitiesLeft--;
                 if (cornerPlayed)
@@ -416,7 +415,7 @@ namespace C_villian
                 songStarted = false;
                 GoTo(GameConstants.LocationType.Corner);
             }
-            else if (Pressed(Keys.Enter) && places[chosenPlace] == GameConstants.LocationType.Runk && player.ActivitiesLeft > 0)
+            else if (Pressed(Keys.Enter) && places[chosenPlace] == GameConstants.LocationType.Runk)
             {
                 player.ActivitiesLeft--;
                 foodGame.Reset(player.Year);
@@ -615,8 +614,9 @@ namespace C_villian
         {
             for (int i = 0; i < places.Length; i++)
             {
-                Vector2 size = generalFontSmall.MeasureString(placeNames[i]);
-                spriteBatch.DrawString(generalFontSmall, placeNames[i], PlacePosition(i) + new Vector2(-size.X / 2, 5),
+                string name = places[i].ToString();
+                Vector2 size = generalFontSmall.MeasureString(name);
+                spriteBatch.DrawString(generalFontSmall, name, PlacePosition(i) + new Vector2(-size.X / 2, 5),
                                        i == chosenPlace ? Color.Yellow : Color.White);
             }
             string[] lines = { player.YearToString(player.Year) + " Year", "Days left: " + player.DaysLeft,
