@@ -94,8 +94,12 @@ namespace C_villian
 
         // Happiness sits under the "Happiness" label that DDR draws; hunger and knowledge stand
         // in the same row to its left, clear of the minigames' timer gauge.
-        static int gaugeX = GameConstants.ScreenWidth - GameConstants.gaugeWidth - 10;
-        static int gaugeY = GameConstants.ScreenHeight - GameConstants.gaugeHeight - 10;
+        static Vector2 happinessPosition = new Vector2(GameConstants.ScreenWidth - GameConstants.gaugeWidth - 10,
+                                                       GameConstants.ScreenHeight - GameConstants.gaugeHeight - 10);
+        static Vector2 hungerPosition = happinessPosition - new Vector2(212, 0);
+        static Vector2 knowledgePosition = happinessPosition - new Vector2(424, 0);
+        static Vector2 energyPosition = new Vector2(10, 30);
+        static Vector2 annoyednessPosition = new Vector2(10, 90);
 
         public Game1()
         {
@@ -111,15 +115,15 @@ namespace C_villian
             generalFont = Content.Load<SpriteFont>("Assets/Fonts/General");
             generalFontSmall = Content.Load<SpriteFont>("Assets/Fonts/GeneralSmall");
 
-            happinessGauge = new Gauge(Services, new Vector2(gaugeX, gaugeY), Color.Gold, 10);
-            hungerGauge = new Gauge(Services, new Vector2(gaugeX - 212, gaugeY), Color.Orange, 10);
-            knowledgeGauge = new Gauge(Services, new Vector2(gaugeX - 424, gaugeY), Color.DeepSkyBlue, 0);
+            happinessGauge = new Gauge(Services, happinessPosition, Color.Gold, 10);
+            hungerGauge = new Gauge(Services, hungerPosition, Color.Orange, 10);
+            knowledgeGauge = new Gauge(Services, knowledgePosition, Color.DeepSkyBlue, 0);
 
             player = new Player(Services, menuPosition, knowledgeGauge, hungerGauge, happinessGauge);
             player.Location = GameConstants.LocationType.Menu;
 
-            energyGauge = new Gauge(Services, new Vector2(10, 30), Color.LimeGreen, 18);
-            annoyednessGauge = new Gauge(Services, new Vector2(10, 90), Color.Red, 0);
+            energyGauge = new Gauge(Services, energyPosition, Color.LimeGreen, 18);
+            annoyednessGauge = new Gauge(Services, annoyednessPosition, Color.Red, 0);
             teacher = new Teacher(Services, new Vector2(GameConstants.ScreenWidth / 2, 150), energyGauge, knowledgeGauge, annoyednessGauge, generalFontSmall, 1);
 
             locations = new Dictionary<GameConstants.LocationType, Location>();
@@ -589,9 +593,9 @@ namespace C_villian
                     DrawMap(gameTime);
                     break;
                 case GameConstants.LocationType.Classroom:
-                    DrawGauge(energyGauge, "Energy", new Vector2(10, 30), gameTime);
-                    DrawGauge(annoyednessGauge, "Annoyedness", new Vector2(10, 90), gameTime);
-                    spriteBatch.DrawString(generalFontSmall, "Knowledge", new Vector2(gaugeX - 424, gaugeY - 20), Color.White);
+                    DrawGauge(energyGauge, "Energy", energyPosition, gameTime);
+                    DrawGauge(annoyednessGauge, "Annoyedness", annoyednessPosition, gameTime);
+                    spriteBatch.DrawString(generalFontSmall, "Knowledge", knowledgePosition + new Vector2(0, -20), Color.White);
                     teacher.Draw(gameTime, spriteBatch);
                     break;
                 case GameConstants.LocationType.Corner:
@@ -599,7 +603,7 @@ namespace C_villian
                     break;
                 case GameConstants.LocationType.Runk:
                     foodGame.Draw(gameTime, spriteBatch);
-                    DrawGauge(hungerGauge, "Hunger", new Vector2(gaugeX - 212, gaugeY), gameTime);
+                    DrawGauge(hungerGauge, "Hunger", hungerPosition, gameTime);
                     break;
                 case GameConstants.LocationType.Upgrades:
                     DrawUpgrades();
@@ -623,9 +627,9 @@ namespace C_villian
                                "Activities left: " + player.ActivitiesLeft, "Lectures attended: " + player.LectureAttendance };
             for (int i = 0; i < lines.Length; i++)
                 spriteBatch.DrawString(generalFontSmall, lines[i], new Vector2(10, 200 + i * 25), Color.White);
-            DrawGauge(knowledgeGauge, "Knowledge", new Vector2(gaugeX - 424, gaugeY), gameTime);
-            DrawGauge(hungerGauge, "Hunger", new Vector2(gaugeX - 212, gaugeY), gameTime);
-            DrawGauge(happinessGauge, "Happiness", new Vector2(gaugeX, gaugeY), gameTime);
+            DrawGauge(knowledgeGauge, "Knowledge", knowledgePosition, gameTime);
+            DrawGauge(hungerGauge, "Hunger", hungerPosition, gameTime);
+            DrawGauge(happinessGauge, "Happiness", happinessPosition, gameTime);
         }
 
         /// <summary>
