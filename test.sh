@@ -15,4 +15,6 @@ fi
 mkdir -p /usr/local/bin
 ln -sf "$(command -v ffmpeg)" /usr/local/bin/mgcb-ffmpeg
 ln -sf "$(command -v ffprobe)" /usr/local/bin/mgcb-ffprobe
-ALSOFT_DRIVERS=null xvfb-run -a dotnet test tests/C_villian.Tests
+# Each test disposes a Game, which closes the X display; Mesa's software renderer can hang
+# joining its worker threads there, so it renders on the calling thread (LP_NUM_THREADS=0).
+LP_NUM_THREADS=0 ALSOFT_DRIVERS=null xvfb-run -a dotnet test tests/C_villian.Tests
