@@ -397,36 +397,36 @@ namespace C_villian
             if ((hungerGauge.FilledPortion <= 5 && ShowOnce(ref hasHadLowHunger, "Your student is getting hungry! Eat at Runk to fill the hunger gauge again."))
                 || (happinessGauge.FilledPortion <= 5 && ShowOnce(ref hasHadLowHappiness, "Your student is getting unhappy! Dance at the Corner to fill the happiness gauge again.")))
                 return;
-            bool activityChosen = places[chosenPlace] == GameConstants.LocationType.Corner || places[chosenPlace] == GameConstants.LocationType.Runk;
+            GameConstants.LocationType place = places[chosenPlace];
+            bool activityChosen = place == GameConstants.LocationType.Corner || place == GameConstants.LocationType.Runk;
             if (Pressed(Keys.Enter) && activityChosen && player.ActivitiesLeft == 0)
                 ShowOnce(ref hasWarnedAboutLecture, "No activities are left today. Go to the lecture in the Classroom to end the day.");
-            else if (Pressed(Keys.Enter) && places[chosenPlace] == GameConstants.LocationType.Classroom)
+            else if (Pressed(Keys.Enter))
             {
-                // Assigning Tutorials again queues the year's tutorial if it is not seen yet.
-                teacher.difficultyLevel = player.Year;
-                teacher.visitedCornerYesterday = player.VisitedCornerYesterday;
-                teacher.gameFinished = false;
-                teacher.gameEndTime = -1;
-                teacher.Tutorials = teacher.Tutorials;
-                GoTo(GameConstants.LocationType.Classroom);
+                if (place == GameConstants.LocationType.Classroom)
+                {
+                    // Assigning Tutorials again queues the year's tutorial if it is not seen yet.
+                    teacher.difficultyLevel = player.Year;
+                    teacher.visitedCornerYesterday = player.VisitedCornerYesterday;
+                    teacher.gameFinished = false;
+                    teacher.gameEndTime = -1;
+                    teacher.Tutorials = teacher.Tutorials;
+                }
+                else if (place == GameConstants.LocationType.Corner)
+                {
+                    player.ActivitiesLeft--;
+                    if (cornerPlayed)
+                        ddr.SetRandomSong(ddrSongs, ref stationaryArrows, ref movingArrows);
+                    cornerPlayed = true;
+                    songStarted = false;
+                }
+                else if (place == GameConstants.LocationType.Runk)
+                {
+                    player.ActivitiesLeft--;
+                    foodGame.Reset(player.Year);
+                }
+                GoTo(place);
             }
-            else if (Pressed(Keys.Enter) && places[chosenPlace] == GameConstants.LocationType.Corner)
-            {
-                player.ActivitiesLeft--;
-                if (cornerPlayed)
-                    ddr.SetRandomSong(ddrSongs, ref stationaryArrows, ref movingArrows);
-                cornerPlayed = true;
-                songStarted = false;
-                GoTo(GameConstants.LocationType.Corner);
-            }
-            else if (Pressed(Keys.Enter) && places[chosenPlace] == GameConstants.LocationType.Runk)
-            {
-                player.ActivitiesLeft--;
-                foodGame.Reset(player.Year);
-                GoTo(GameConstants.LocationType.Runk);
-            }
-            else if (Pressed(Keys.Enter) && places[chosenPlace] == GameConstants.LocationType.Upgrades)
-                GoTo(GameConstants.LocationType.Upgrades);
             else if (Pressed(Keys.Escape))
                 GoTo(GameConstants.LocationType.Menu);
         }
