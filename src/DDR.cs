@@ -464,11 +464,11 @@ namespace Cvillian
                     for ( int j = 0; j < 2; j++ )
                     {
                         int index = 0;
-                        // The rotation test runs before the bounds check, so a rotation with no
-                        // stationary arrow reads past the end of the list before the loop can
-                        // stop.
-                        while ( stationaryArrows[index].Rotation != rotationList[j] && index < stationaryArrows.Count )
+                        // A direction with no stationary arrow left sends no arrow.
+                        while ( index < stationaryArrows.Count && stationaryArrows[index].Rotation != rotationList[j] )
                             index++;
+                        if ( index == stationaryArrows.Count )
+                            continue;
 
                         stationaryArrows[index].Velocity = new Vector2( 0, arrowSpeed );
                         movingArrows.Add( stationaryArrows[index] );

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Cvillian;
 using Microsoft.Xna.Framework.Input;
@@ -70,6 +71,21 @@ namespace C_villian.Tests
             Assert.Equal(0, game.danceGauge.FilledPortion);
             Assert.True(frames < 30 * 60);
             Assert.Equal(10, game.happinessGauge.FilledPortion);
+        }
+
+        [Fact]
+        public void DoubleArrowsPastTheirLanesEightArrowsAreLeftOut()
+        {
+            // Left-left doubles on six beats in a row ask for twelve left arrows; the lane has
+            // eight, and none is back before the last double.
+            List<string> doubles = Enumerable.Range(10, 6).Select(beat => beat + " left left").ToList();
+            game.ddr.SetRandomSong(new List<DDRSong> { new DDRSong("Assets/Music/DDRSong1", 120, 20, new List<string> { "0 quarter" }, doubles) },
+                                   ref game.stationaryArrows, ref game.movingArrows);
+            StartSong();
+            for (int i = 0; i < 250; i++)
+                Frame();
+            Assert.DoesNotContain(game.stationaryArrows, arrow => arrow.Rotation == game.topArrows[0].Rotation);
+            Assert.False(game.ddr.GameOver);
         }
 
         [Fact]
