@@ -294,8 +294,8 @@ namespace Cvillian
                 this.tutorial3Popup.setToDisplay();
             else if (this.difficultyLevel == 4 && !this.tutorials[3])
                 this.tutorial4Popup.setToDisplay();
-            // Moving foods are parked offscreen and stopped so a replay does not start with
-            // leftover food on the belts.
+            // Moving foods are parked offscreen and stopped, and a bite under way is dropped, so a
+            // replay does not start with leftover food on the belts or a bite nobody took.
             if (this.playing)
             {
                 for (int i = 0; i < this.movingFoods.Count; i++)
@@ -307,6 +307,8 @@ namespace Cvillian
                     prop.Velocity = new Vector2(0, 0);
                 }
                 this.props.ElementAt(this.handIndex).Velocity = new Vector2(0, 0);
+                this.props.ElementAt(this.handIndex + 1).Position = new Vector2(-100, -100);
+                this.munching = false;
                 this.movingFoods.Clear();
                 this.playing = false;
             }

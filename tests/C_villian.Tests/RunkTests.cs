@@ -48,6 +48,25 @@ namespace C_villian.Tests
         }
 
         [Fact]
+        public void ResetDuringABiteLeavesNoBiteToTheNextRound()
+        {
+            OpenRunkAtTutorialsLastPage();
+            Press(Keys.Space);
+            // Reach until the bite begins: the hand is then parked below the screen.
+            Prop hand = game.foodProps[32];
+            for (int i = 0; i < 1500 && hand.Position.Y <= GameConstants.ScreenHeight; i++)
+                Frame(Keys.Space);
+            Assert.True(hand.Position.Y > GameConstants.ScreenHeight);
+
+            game.foodGame.Reset(game.player.Year);
+            Press(Keys.Space);
+            float hunger = game.hungerGauge.FilledPortion;
+            for (int i = 0; i < 5 * 60; i++)
+                Frame();
+            Assert.Equal(hunger, game.hungerGauge.FilledPortion);
+        }
+
+        [Fact]
         public void RoundEndsAfterItsDurationAndEnterReturnsToTheMap()
         {
             OpenRunkAtTutorialsLastPage();
