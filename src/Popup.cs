@@ -68,8 +68,8 @@ namespace Cvillian
                 string currentString = "";
 
                 //Create strings of words that fit into the desired length
-                while (i < words.Length &&
-                      font.MeasureString(currentString + words[i]).X < GameConstants.popupWidth - GameConstants.popupMargin * 2)
+                while (i < words.Length && (currentString == "" ||
+                      font.MeasureString(currentString + words[i]).X < GameConstants.popupWidth - GameConstants.popupMargin * 2))
                 {
                     currentString = currentString + words[i] + " ";
                     i++;
@@ -107,8 +107,8 @@ namespace Cvillian
                 string currentString = "";
       
                 //Create strings of words that fit into the desired length
-                while (i < words.Length && 
-                      font.MeasureString(currentString + words[i]).X < GameConstants.popupWidth - GameConstants.popupMargin*2)
+                while (i < words.Length && (currentString == "" ||
+                      font.MeasureString(currentString + words[i]).X < GameConstants.popupWidth - GameConstants.popupMargin*2))
                 {
                     currentString = currentString + words[i] + " ";
                     i++;
@@ -162,8 +162,8 @@ namespace Cvillian
                 string currentString = "";
 
                 //Create strings of words that fit into the desired length
-                while (i < words.Length &&
-                      font.MeasureString(currentString + words[i]).X < GameConstants.popupWidth - GameConstants.popupMargin * 2)
+                while (i < words.Length && (currentString == "" ||
+                      font.MeasureString(currentString + words[i]).X < GameConstants.popupWidth - GameConstants.popupMargin * 2))
                 {
                     currentString = currentString + words[i] + " ";
                     i++;

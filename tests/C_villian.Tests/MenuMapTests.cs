@@ -1,5 +1,8 @@
+using System;
+using System.Threading.Tasks;
 using Cvillian;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -22,6 +25,14 @@ namespace C_villian.Tests
             Press(Keys.Right);
             Assert.Equal(1, game.chosenPlace);
             Assert.True(game.player.Position.X > atClassroom.X);
+        }
+
+        [Fact]
+        public void APopupWordWiderThanTheBoxIsLaidOutOnALineOfItsOwn()
+        {
+            Popup popup = new Popup(game.Services, "Welcome", game.Content.Load<SpriteFont>("Assets/Fonts/GeneralSmall"), true);
+            Task layout = Task.Run(() => popup.setText("See " + new string('W', 40) + " now"));
+            Assert.True(layout.Wait(TimeSpan.FromSeconds(5)));
         }
     }
 }
