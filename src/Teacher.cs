@@ -357,9 +357,9 @@ namespace Cvillian
                 energyGauge.ReducedMax = 0;
             }
 
-            // This fills the energy gauge to its (possibly reduced) maximum; the first update of
-            // a lecture then shows the energy field divided by 5.
-            energyGauge.FilledPortion = 30;
+            // The gauge shows the energy field divided by 5, capped at its (possibly reduced)
+            // maximum.
+            energyGauge.FilledPortion = energy / 5;
 
 
             this.difficultyLevel = difficultyLevel;

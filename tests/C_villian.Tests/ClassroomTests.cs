@@ -33,6 +33,8 @@ namespace C_villian.Tests
             Assert.Equal(2, game.player.ActivitiesLeft);
             Assert.Equal(6, game.hungerGauge.FilledPortion);
             Assert.Equal(6, game.happinessGauge.FilledPortion);
+            // The refilled energy of 90 shows as 18 of the gauge's 20.
+            Assert.Equal(18, game.energyGauge.FilledPortion);
         }
 
         [Fact]
