@@ -222,7 +222,7 @@ namespace Cvillian
             this.DistractedAnimationStart = new Animation(content.Load<Texture2D>("Assets/CharacterSheets/Adam_16x16"), 0.1f, false, 4, new int[] { 0, 64 * 3 }, 16, 32);
             this.DistractedAnimation = new Animation(content.Load<Texture2D>("Assets/CharacterSheets/Adam_16x16"), 0.1f, true, 6, new int[] { 48, 64 * 3 }, 16, 32);
 
-            this.FGUpAnimation = new Animation(content.Load<Texture2D>("Assets/CharacterSheets/Adam_16x16"), 0.1f, true, 6, new int[] { 96, 36 }, 16, 32);
+            this.FGUpAnimation = new Animation(content.Load<Texture2D>("Assets/CharacterSheets/Adam_16x16"), 0.1f, true, 6, new int[] { 96, 32 }, 16, 32);
 
 
         }
