@@ -38,9 +38,9 @@ namespace Cvillian
         public Texture2D Image { get => image; set => image = value; }
 
         /// <summary>
-        /// Gets and sets the position of a prop.
+        /// Gets and sets the position of a prop, read rounded to the nearest pixel.
         /// </summary>
-        public Vector2 Position { get => position; set => position = value; }
+        public Vector2 Position { get => new Vector2((float)Math.Round(position.X), (float)Math.Round(position.Y)); set => position = value; }
 
         /// <summary>
         /// Gets and sets the sourceRect of a prop.
@@ -155,19 +155,16 @@ namespace Cvillian
         #region Methods
 
         /// <summary>
-        /// Updates the position of the prop based on the velocity and elapsed time. Then rounds it
-        /// to the nearest pixel.
+        /// Updates the position of the prop based on the velocity and elapsed time.
         /// </summary>
         /// <param name="gameTime"> Captures a snapshot of the timing fields in the XNA Framework Game class. </param>
         public void Update(GameTime gameTime)
         {
             // Velocity is in pixels per millisecond, not per second. For example, a velocity of
             // (0.1, 0) over a 16 ms frame moves the prop about 1.6 pixels.
+            // The exact position is kept, so steps smaller than a pixel add up; Position and Draw
+            // round it, which keeps sprites on whole pixels.
             position += (float)gameTime.ElapsedGameTime.TotalMilliseconds * velocity;
-            // Rounding every frame keeps sprites on whole pixels, but any per-frame step smaller
-            // than half a pixel is rounded away. For example, 0.02 px/ms over 16 ms gives 0.32,
-            // which rounds back to the start, so very slow props never move.
-            position = new Vector2((float)Math.Round(position.X), (float)Math.Round(position.Y));
         }
 
         /// <summary>
@@ -179,7 +176,7 @@ namespace Cvillian
         {
             // Transparency runs from 0 (opaque) to 1 (invisible); the color is multiplied by 1
             // minus it. A transparency of 0.25 draws the prop at 75% of its color and alpha.
-            spriteBatch.Draw(image, position, sourceRect, color * (1.0f - transparency),rotation, origin, scale, SpriteEffects.None, 0);
+            spriteBatch.Draw(image, Position, sourceRect, color * (1.0f - transparency),rotation, origin, scale, SpriteEffects.None, 0);
         }
 
         #endregion
