@@ -385,7 +385,7 @@ namespace Cvillian
                 // Calculate current fourth note
                 int currFourthNote = (int)( Math.Round( ( millisecsPlayed + millisecsToTop ) / ddrSong.FourthNoteInterval ) );
                 // Decrement timing gauge
-                timerGauge.FilledPortion = ( (float)( songDuration - millisecsPlayed ) / (float)songDuration ) * 30f;
+                timerGauge.FilledPortion = ( (float)( songDuration - millisecsPlayed ) / songDuration ) * 30f;
 
                 // Iterate BeatChange and DoubleArrow
                 if ( ddrSong.BeatChanges.Count > 1 && currFourthNote > int.Parse( ddrSong.BeatChanges[1].Split( " " )[0] ) )
@@ -615,7 +615,7 @@ namespace Cvillian
             int nickelDiff = 1000000;
             float hMul = 1 - 0.125f * ( year - 1 );
             float hPointsToAdd = hMul * ( currScore / nickelDiff ) * 20;
-            float hToAdd = (float)Math.Min( 20 - happinessGauge.FilledPortion, hPointsToAdd );
+            float hToAdd = Math.Min( 20 - happinessGauge.FilledPortion, hPointsToAdd );
             happinessIncreaseSpeed = hToAdd / (float)gaugeFilling.Duration.TotalSeconds;
         }
 

@@ -68,7 +68,7 @@ namespace Cvillian
             this.totalArrows = totalArrows;
             // Each arrow is worth an equal share of a 1,000,000 total, so 400 arrows give 2500 per
             // step. Zero arrows gives infinity.
-            this.stepScore = 1000000.0f / (float)totalArrows;
+            this.stepScore = 1000000.0f / totalArrows;
             this.beatChanges = beatChanges;
             // A separate copy is stored because the live list is consumed by IncrementBeatChange;
             // sharing one list would leave Reset nothing to restore.

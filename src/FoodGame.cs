@@ -585,7 +585,7 @@ namespace Cvillian
                             // Fast band covers the upper two thirds of the speed range: with 2..6
                             // the spread is 4, third 1, giving 3 to 5. The velocity is later
                             // divided by 15.
-                            speed = (float)(this.rand.Next(this.maxFoodSpeed - this.minFoodSpeed - (this.maxFoodSpeed - this.minFoodSpeed) / 3) + (this.maxFoodSpeed - this.minFoodSpeed) / 3 + this.minFoodSpeed);
+                            speed = this.rand.Next(this.maxFoodSpeed - this.minFoodSpeed - (this.maxFoodSpeed - this.minFoodSpeed) / 3) + (this.maxFoodSpeed - this.minFoodSpeed) / 3 + this.minFoodSpeed;
                         } else
                         {
                             int minY = GameConstants.conveyorBeltStartY;
@@ -595,7 +595,7 @@ namespace Cvillian
 
                             // Slow band uses the same width starting at the minimum, so 2..6 gives
                             // 2 to 4.
-                            speed = (float)(this.rand.Next(this.maxFoodSpeed - this.minFoodSpeed - (this.maxFoodSpeed - this.minFoodSpeed) / 3) + this.minFoodSpeed);
+                            speed = this.rand.Next(this.maxFoodSpeed - this.minFoodSpeed - (this.maxFoodSpeed - this.minFoodSpeed) / 3) + this.minFoodSpeed;
                         }
 
                        

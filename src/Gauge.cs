@@ -71,9 +71,9 @@ namespace Cvillian
                 if (value > 0f)
                 {
                     if (bigGauge)
-                        filledPortion = (float)Math.Min(value, 30f);
+                        filledPortion = Math.Min(value, 30f);
                     else
-                        filledPortion = (float)Math.Min(value, 20 - reducedMax);
+                        filledPortion = Math.Min(value, 20 - reducedMax);
                 }
                 else
                     filledPortion = 0f;
@@ -95,12 +95,12 @@ namespace Cvillian
                 blankGaugeTexture = content.Load<Texture2D>("Assets/Gauges/GaugeEmptyBig");
                 // The constructor caps at 30 or 20 and ignores reducedMax, unlike the
                 // FilledPortion setter, which caps a small gauge at 20 - reducedMax.
-                roundedFilledPortion = (float)Math.Min(roundedFilledPortion, 30f);
+                roundedFilledPortion = Math.Min(roundedFilledPortion, 30f);
             }
             else
             {
                 blankGaugeTexture = content.Load<Texture2D>("Assets/Gauges/GaugeEmpty");
-                roundedFilledPortion = (float)Math.Min(roundedFilledPortion, 20f);
+                roundedFilledPortion = Math.Min(roundedFilledPortion, 20f);
             }
 
             this.position = position;

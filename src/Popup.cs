@@ -217,7 +217,7 @@ namespace Cvillian
                 spriteBatch.Draw(boxTexture, boxPosition, boxSourceRect, Color.White);
                
 
-                int middleOffset = (int)numLines / 2;
+                int middleOffset = numLines / 2;
                 float currentStringSizeX, currentOffsetVertical, middleAppropriateOffset;
 
                 float i = 0;
