@@ -125,14 +125,14 @@ namespace Cvillian
                     // from the bottom edge.
                     spriteBatch.Draw(blankGaugeTexture,
                                      new Vector2(position.X, position.Y + GameConstants.gaugeLargeHeight - ((int)roundedFilledPortion * 10 + 1)),
-                                     new Rectangle(0, 0, 22, (int)roundedFilledPortion * 10 + 1),
+                                     new Rectangle(0, 0, GameConstants.gaugeLargeWidth, (int)roundedFilledPortion * 10 + 1),
                                      color);
                 }
                 else
                 {
                     spriteBatch.Draw(blankGaugeTexture,
                                      position,
-                                     new Rectangle(0, 0, (int)roundedFilledPortion * 10 + 1, 22),
+                                     new Rectangle(0, 0, (int)roundedFilledPortion * 10 + 1, GameConstants.gaugeHeight),
                                      color);
                     if (reducedMax > 0)
                     {
@@ -140,7 +140,7 @@ namespace Cvillian
                         // 3 covers the last 31 pixels.
                         spriteBatch.Draw(blankGaugeTexture,
                                         new Vector2(position.X + GameConstants.gaugeWidth - (reducedMax * 10 + 1), position.Y),
-                                        new Rectangle(0, 0, reducedMax * 10 + 1, 22),
+                                        new Rectangle(0, 0, reducedMax * 10 + 1, GameConstants.gaugeHeight),
                                         Color.DimGray);
                     }
                 }
@@ -158,13 +158,13 @@ namespace Cvillian
                             // big gauge lights up for the half value.
                             spriteBatch.Draw(blankGaugeTexture,
                                              new Vector2(position.X, position.Y + GameConstants.gaugeLargeHeight - ((int)roundedFilledPortion * 10 + 11)),
-                                             new Rectangle(0, 0, 22, 10),
+                                             new Rectangle(0, 0, GameConstants.gaugeLargeWidth, 10),
                                              color);
                         }
                         else
                             spriteBatch.Draw(blankGaugeTexture,
                                              position,
-                                             new Rectangle(0, 0, (int)roundedFilledPortion * 10 + 11, 22),
+                                             new Rectangle(0, 0, (int)roundedFilledPortion * 10 + 11, GameConstants.gaugeHeight),
                                              color);
                     }
                 }
@@ -177,14 +177,14 @@ namespace Cvillian
                     // flash is the blank bar drawn above.
                     spriteBatch.Draw(blankGaugeTexture,
                                      position,
-                                     new Rectangle(0, 0, 22, 0),
+                                     new Rectangle(0, 0, GameConstants.gaugeLargeWidth, 0),
                                      color);
                 }
                 else
                 {
                     spriteBatch.Draw(blankGaugeTexture,
                                      position,
-                                     new Rectangle(0, 0, 0, 22),
+                                     new Rectangle(0, 0, 0, GameConstants.gaugeHeight),
                                      color);
                 }
 
@@ -195,12 +195,12 @@ namespace Cvillian
                     if (bigGauge)
                         spriteBatch.Draw(blankGaugeTexture,
                                          position,
-                                         new Rectangle(0, 0, 22, GameConstants.gaugeLargeHeight),
+                                         new Rectangle(0, 0, GameConstants.gaugeLargeWidth, GameConstants.gaugeLargeHeight),
                                          color);
                     else
                         spriteBatch.Draw(blankGaugeTexture,
                                          position,
-                                         new Rectangle(0, 0, GameConstants.gaugeWidth, 22),
+                                         new Rectangle(0, 0, GameConstants.gaugeWidth, GameConstants.gaugeHeight),
                                          color);
                 }
             }

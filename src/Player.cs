@@ -357,7 +357,7 @@ namespace Cvillian
 
             Vector2 previousPosition = Position;
             velocity.X += movement * MoveAcceleration * elapsed;
-            velocity.Y = MathHelper.Clamp(velocity.Y + 0 * elapsed, -MaxFallSpeed, MaxFallSpeed);
+            velocity.Y = MathHelper.Clamp(velocity.Y + GravityAcceleration * elapsed, -MaxFallSpeed, MaxFallSpeed);
             velocity.X *= AirDragFactor;
             velocity.X = MathHelper.Clamp(velocity.X, -MaxMoveSpeed, MaxMoveSpeed);
             Position += velocity * elapsed;
