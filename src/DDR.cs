@@ -612,9 +612,9 @@ namespace Cvillian
             // points gives 0.75 × 0.5 × 20 = 7.5, capped at what the 20-point gauge still has room
             // for.
             scoreDecreaseSpeed = currScore / (float)gaugeFilling.Duration.TotalSeconds;
-            int nickelDiff = 1000000;
+            int maxScore = 1000000;
             float hMul = 1 - 0.125f * ( year - 1 );
-            float hPointsToAdd = hMul * ( currScore / nickelDiff ) * 20;
+            float hPointsToAdd = hMul * ( currScore / maxScore ) * 20;
             float hToAdd = Math.Min( 20 - happinessGauge.FilledPortion, hPointsToAdd );
             happinessIncreaseSpeed = hToAdd / (float)gaugeFilling.Duration.TotalSeconds;
         }
