@@ -91,37 +91,37 @@ namespace Cvillian
             this.bottomConveyorBeltPlayer = new AnimationPlayer();
             this.bottomConveyorBeltPlayer.PlayAnimation(bottomConveyorBelt);
 
-            string puzzleText1 = "Welcome to Runk! This is where you'll restore your UVA student's hunger.";
-            string puzzleText2 = "You'll grab food off the conveyor belt by pressing \"Space\".";
-            string puzzleText3 = "Fruits and vegetables will refill your hunger meter much faster,";
-            string puzzleText4 = "while desserts will only refill a little bit.";
-            string puzzleText5 = "You have limited time to eat, and it will take time to eat each food,";
-            string puzzleText6 = "so be sure to grab the best ones!";
-            string puzzleText7 = "Press \"Space\" to begin.";
-            this.tutorial1TextList = new List<string> { puzzleText1, puzzleText2, puzzleText3, puzzleText4,
-                puzzleText5, puzzleText6, puzzleText7};
+            string tutorial1Text1 = "Welcome to Runk! This is where you'll restore your UVA student's hunger.";
+            string tutorial1Text2 = "You'll grab food off the conveyor belt by pressing \"Space\".";
+            string tutorial1Text3 = "Fruits and vegetables will refill your hunger meter much faster,";
+            string tutorial1Text4 = "while desserts will only refill a little bit.";
+            string tutorial1Text5 = "You have limited time to eat, and it will take time to eat each food,";
+            string tutorial1Text6 = "so be sure to grab the best ones!";
+            string startText = "Press \"Space\" to begin.";
+            this.tutorial1TextList = new List<string> { tutorial1Text1, tutorial1Text2, tutorial1Text3, tutorial1Text4,
+                tutorial1Text5, tutorial1Text6, startText};
             this.tutorial1Popup = new Popup(serviceProvider, tutorial1TextList, smallFont, false,
                 new Vector2(GameConstants.ScreenWidth / 2 - GameConstants.popupWidth / 2, GameConstants.ScreenHeight / 2 - GameConstants.popupHeight / 2 - 80),
                 false, new Microsoft.Xna.Framework.Color());
 
-            string peptopismolText1 = "Since it's your second year, things have changed at Runk.";
-            string peptopismolText2 = "This time, watch out for empty plates and dishes!";
-            string peptobismolText3 = "They'll still waste your time, but you won't refill any hunger from them.";
-            this.tutorial2TextList = new List<string> { peptopismolText1, peptopismolText2, peptobismolText3, puzzleText7 };
+            string tutorial2Text1 = "Since it's your second year, things have changed at Runk.";
+            string tutorial2Text2 = "This time, watch out for empty plates and dishes!";
+            string tutorial2Text3 = "They'll still waste your time, but you won't refill any hunger from them.";
+            this.tutorial2TextList = new List<string> { tutorial2Text1, tutorial2Text2, tutorial2Text3, startText };
             this.tutorial2Popup = new Popup(serviceProvider, tutorial2TextList, smallFont, false,
                 new Vector2(GameConstants.ScreenWidth / 2 - GameConstants.popupWidth / 2, GameConstants.ScreenHeight / 2 - GameConstants.popupHeight / 2 - 80),
                 true, new Microsoft.Xna.Framework.Color());
 
-            string freshman15Text1 = "Now that it's your third year, things are chaotic in Runk.";
-            string freshman15Text2 = "Your reflexes will have to be sharper to grab the healthy foods!";
-            this.tutorial3TextList = new List<string> { freshman15Text1, freshman15Text2, puzzleText7 };
+            string tutorial3Text1 = "Now that it's your third year, things are chaotic in Runk.";
+            string tutorial3Text2 = "Your reflexes will have to be sharper to grab the healthy foods!";
+            this.tutorial3TextList = new List<string> { tutorial3Text1, tutorial3Text2, startText };
             this.tutorial3Popup = new Popup(serviceProvider, tutorial3TextList, smallFont, false,
                 new Vector2(GameConstants.ScreenWidth / 2 - GameConstants.popupWidth / 2, GameConstants.ScreenHeight / 2 - GameConstants.popupHeight / 2 - 80),
                 true, new Microsoft.Xna.Framework.Color());
 
-            string lateWasteText1 = "In your fourth year, things have gone downhill at Runk...";
-            string lateWasteText2 = "Beware of the gross purple and green foods, they'll make you sick and drain your hunger!";
-            this.tutorial4TextList = new List<string> { lateWasteText1, lateWasteText2, puzzleText7 };
+            string tutorial4Text1 = "In your fourth year, things have gone downhill at Runk...";
+            string tutorial4Text2 = "Beware of the gross purple and green foods, they'll make you sick and drain your hunger!";
+            this.tutorial4TextList = new List<string> { tutorial4Text1, tutorial4Text2, startText };
             this.tutorial4Popup = new Popup(serviceProvider, tutorial4TextList, smallFont, false,
                 new Vector2(GameConstants.ScreenWidth / 2 - GameConstants.popupWidth / 2, GameConstants.ScreenHeight / 2 - GameConstants.popupHeight / 2 - 80),
                 true, new Microsoft.Xna.Framework.Color());
@@ -244,14 +244,14 @@ namespace Cvillian
             this.foodFrequency = GameConstants.foodFrequency;
             // Food indices are laid out good, ok, empty, gross, so widening the spawn pool is just
             // raising the upper bound per year.
-            int numFoodAssets = GameConstants.goodFoodProps + GameConstants.okFoodProps;
+            int numFoods = GameConstants.goodFoodProps + GameConstants.okFoodProps;
             if (this.difficultyLevel >= 2)
             {
-                numFoodAssets += GameConstants.emptyFoodProps;
+                numFoods += GameConstants.emptyFoodProps;
             }
             if (this.difficultyLevel == 4)
             {
-                numFoodAssets += GameConstants.grossFoodProps;
+                numFoods += GameConstants.grossFoodProps;
                 if (this.hasPeptoBismol)
                 {
                     // With the Pepto Bismol upgrade the first gross food eaten costs nothing;
@@ -264,7 +264,7 @@ namespace Cvillian
             }
 
             this.stationaryFoods = new List<int>();
-            for (int i = 0; i < numFoodAssets; i++)
+            for (int i = 0; i < numFoods; i++)
             {
                 this.stationaryFoods.Add(i);
             }
